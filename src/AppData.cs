@@ -88,6 +88,20 @@ public class AppData : Singleton<AppData>
         Group = 8,
     };
 
+    public enum TabType
+    {
+        Mylist = 2,
+        Note = 3,
+        InfoPage = 4,
+    };
+
+    public enum PlayerStatus
+    {
+        PlayStart = 0,
+        PlayEnd = 1,
+        MarkerAdd = 2,
+    };
+
     // -------------------------------------------------------------------
     //  Constructor
     // -------------------------------------------------------------------

@@ -343,3 +343,7 @@ public class SaveDataInfo
 		voteData = new List<string>();
 	}
 }
+
+public delegate void FileDownloadRequest(ListImageDownloadInfo info);
+public delegate void CellSelectRequest(int cellId);
+public delegate void CategorySelectRequest(int index);

@@ -1287,7 +1287,7 @@ public class MainScene : MonoBehaviour {
         // flags[N-1], and a missing flag counts as false.
         if (type == 0) {
             for (int a = 0; a < app.userData.groupData.Count; a++) {
-                if (app.userData.groupData[a] == item.values[(int)AppData.StreamValueType.Org]) {
+                if (app.userData.groupData[a] == item.values[(int)StreamInfo.ValueType.Group]) {
                     return true;
                 }
             }

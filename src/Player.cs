@@ -7,8 +7,6 @@ using UnityEngine.UI;
 using uAudio;
 using UnityEngine.Networking;
 using System.IO;
-using UnityEngine.SocialPlatforms;
-using UnityEngine.SocialPlatforms.Impl;
 
 /// <summary>
 /// Singleton player for one lecture at a time: plays a local file, or streams while saving to disk,
@@ -942,7 +940,7 @@ public class Player : Singleton<Player>
     {
         if (remoteFile != null)
         {
-            if (!setBaseSize)
+            if (!setBaseSize && remoteFile.ContentLengthMax > 0)
             {
                 clipLength = (int)remoteFile.ContentLengthMax;
                 // The same 192000 bps estimate as above; it is applied once per download using the

@@ -8,7 +8,9 @@ public class StarCounter : MonoBehaviour
 	public enum StarType
 	{
 		Normal,
-		Border
+		Border,
+		InList,
+		InCell
 	}
 
 	public Button[] starBtn;
