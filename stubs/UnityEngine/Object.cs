@@ -81,14 +81,14 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type t) => comps.FirstOrDefault(c => !c.destroyed && t.IsInstanceOfType(c));
         public Component GetComponent(string type) => comps.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
+        // The object itself first, then its children that are active themselves.
         public T GetComponentInChildren<T>() => (T)(object)InChildren(typeof(T));
         Component InChildren(Type t)
         {
-            if (!activeInHierarchy) return null;
             var c = GetComponent(t);
             if (c != null) return c;
             foreach (var ch in rt.children.ToList())
-                if ((c = ch.gameObject.InChildren(t)) != null) return c;
+                if (ch.gameObject.activeSelf && (c = ch.gameObject.InChildren(t)) != null) return c;
             return null;
         }
 
