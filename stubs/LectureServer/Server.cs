@@ -93,6 +93,7 @@ namespace LectureServer
         void Respond(Stream s, string method, string path, Dictionary<string, string> form)
         {
             Match file = Regex.Match(path, @"^/admin/data/(lecimg|lecmp3)/([^/\\]+)$");
+            string local = file.Success ? Path.Combine(dir, file.Groups[1].Value, file.Groups[2].Value) : null;
             if (method == "POST" && path.StartsWith("/player_00/"))
             {
                 JsonObject reply;
@@ -105,9 +106,9 @@ namespace LectureServer
                     return;
                 }
             }
-            else if ((method == "GET" || method == "HEAD") && file.Success && File.Exists(Path.Combine(dir, file.Groups[1].Value, file.Groups[2].Value)))
+            else if ((method == "GET" || method == "HEAD") && local != null && File.Exists(local))
             {
-                byte[] data = File.ReadAllBytes(Path.Combine(dir, file.Groups[1].Value, file.Groups[2].Value));
+                byte[] data = File.ReadAllBytes(local);
                 Send(s, "200 OK", file.Groups[1].Value == "lecimg" ? "image/png" : "audio/mpeg", data, method == "GET");
                 return;
             }
