@@ -71,6 +71,7 @@ static class Program
             if (commands.TryTake(out string command))
             {
                 if (!Run(command.Trim(), clock, ref last)) break;
+                EngineRuntime.Step(0f);
                 shown = Show(null);
                 lastLook = now;
             }
