@@ -662,8 +662,9 @@ public class MainScene : MonoBehaviour {
         SetPageSize();
 
         int categoryIndex = app.listData[app.tabIndex].category;
-        // Grid pages have no lecture cells, so only the page size is updated there.
-        if (categoryIndex < 0) {
+        // Grid pages have no lecture cells, so only the page size is updated there; the my-list
+        // tab has no grid and keeps its cells under category -1.
+        if (categoryIndex < 0 && app.tabIndex != (int)AppData.TabType.Mylist) {
             return;
         }
 
