@@ -43,7 +43,7 @@ static class Lnu
         Assert.Contains(end.ToString(), reply);
     }
 
-    // A new folder or note idx is the clock's second; the next one waits for the next second.
+    // A new folder's idx is the clock's second; the next folder waits for the next second.
     public static void NextSecond(AppRun run)
     {
         long t = run.App.GetTimeNow();
@@ -68,7 +68,7 @@ public class ListNoteUserTests
         Assert.Empty(run.App.folderData);
         foreach (string name in new[] { "Study", "Later" })
         {
-            Lnu.NextSecond(run);
+            if (name == "Later") Lnu.NextSecond(run);
             run.Click("TopTitleBar/Menu/Add");
             run.Type("Group", name);
             run.Press("ButtonOk");
