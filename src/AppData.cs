@@ -859,6 +859,7 @@ public class AppData : Singleton<AppData>
                     if(cnt >= 0)
                     {
                         source = source.Remove (tag_s, (cnt-tag_s+1));
+                        tag_s--;
                     }
                     break;
                 }

@@ -336,9 +336,7 @@ public class MainScene : MonoBehaviour {
                     } else {
                         if (findText.Count > 0) {
                             foreach (KeyValuePair<string, StreamInfo> single in app.streamData) {
-                                // Category 0 takes every stream here too, so the first theme entry
-                                // lists all lectures.
-                                if (categoryIndex == 0 || CheckStreamTheme(single.Value, categoryIndex)) {
+                                if (CheckStreamTheme(single.Value, categoryIndex)) {
                                     if ((CheckFindText(single.Value.title))) {
                                         streamIdxs.Add(single.Key);
                                         app.streamData[single.Key].isShow = true;
@@ -348,7 +346,7 @@ public class MainScene : MonoBehaviour {
                             }
                         } else {
                             foreach (KeyValuePair<string, StreamInfo> single in app.streamData) {
-                                if (categoryIndex == 0 || CheckStreamTheme(single.Value, categoryIndex)) {
+                                if (CheckStreamTheme(single.Value, categoryIndex)) {
                                     if (!app.streamData[single.Key].isShow) {
                                         streamIdxs.Add(single.Key);
                                         app.streamData[single.Key].isShow = true;
