@@ -5,9 +5,10 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static MainUi;
 
 // Acting on MainScene as a user: list items of a tab page, taps that wait out the list's input delay.
-static class Ui
+static class MainUi
 {
     public static List<GameObject> Items(int tab) =>
         AppRun.Find($"MainScene/TabPage {tab}/Content").transform.Cast<Transform>().Select(t => t.gameObject).ToList();
@@ -17,7 +18,7 @@ static class Ui
     public static ScrollRect Scroll(int tab) => AppRun.Get<ScrollRect>($"MainScene/TabPage {tab}");
 
     // SignUp, waiting longer for the first server reply (real time on a loaded machine).
-    public static void Start(this AppRun run)
+    public static void Begin(AppRun run)
     {
         run.Load("StartScene");
         run.Until(() => run.Dialogs.dialog != null, 120f, "login select");
@@ -31,15 +32,15 @@ static class Ui
         run.Until(() => AppRun.Find("MainScene") != null, 120f, "MainScene");
         run.Wait(1.1f);
     }
-    public static void Tap(this AppRun run, GameObject o) { run.Click(o); run.Wait(0.6f); }
-    public static void Tap(this AppRun run, string path) => run.Tap(AppRun.Find(path));
-    public static void ScrollToEnd(this AppRun run, int tab) { Scroll(tab).verticalNormalizedPosition = 0.5f; Scroll(tab).verticalNormalizedPosition = 0; run.Wait(0.6f); }
+    public static void Tap(AppRun run, GameObject o) { run.Click(o); run.Wait(0.6f); }
+    public static void Tap(AppRun run, string path) => Tap(run, AppRun.Find(path));
+    public static void ScrollToEnd(AppRun run, int tab) { Scroll(tab).verticalNormalizedPosition = 0.5f; Scroll(tab).verticalNormalizedPosition = 0; run.Wait(0.6f); }
 
-    public static StreamInfo Lecture(this AppRun run, string title) => run.App.streamData.Values.Single(s => s.title == title);
+    public static StreamInfo Lecture(AppRun run, string title) => run.App.streamData.Values.Single(s => s.title == title);
 
-    public static void Search(this AppRun run, string terms)
+    public static void Search(AppRun run, string terms)
     {
-        run.Tap("TopTitleBar/Menu/Find");
+        Tap(run, "TopTitleBar/Menu/Find");
         Assert.Equal("검 색", run.DialogText("Title"));
         run.Type("Group", terms);
         run.Press("ButtonOk");
@@ -47,14 +48,14 @@ static class Ui
     }
 
     // Taps a lecture cell and waits for the info screen.
-    public static void Open(this AppRun run, GameObject cell)
+    public static void Open(AppRun run, GameObject cell)
     {
         run.Click(cell);
         run.Until(() => AppRun.Find("InfoScreen").activeSelf, 5f, "info screen");
         run.Wait(0.3f);
     }
 
-    public static void CloseInfo(this AppRun run)
+    public static void CloseInfo(AppRun run)
     {
         run.Click("InfoScreen/Close");
         run.Until(() => !AppRun.Find("InfoScreen").activeSelf, 5f, "info closed");
@@ -67,60 +68,60 @@ public class MainTests
     public void CategoryGridOpensAListPagedByScrollAndBack()
     {
         using var run = new AppRun();
-        run.Start();
-        var grid = Ui.Items(1);
-        Assert.Equal("카테고리 목록", Ui.Bar);
-        Assert.Equal(new[] { "모든 강의", "우리그룹 강의", "새로추가된 강의" }, grid.Select(g => Ui.Txt(g, "Text")));
-        Assert.Equal(new[] { "40", "0", "8" }, grid.Select(g => Ui.Txt(g, "Count_back/Count")));
+        Begin(run);
+        var grid = Items(1);
+        Assert.Equal("카테고리 목록", Bar);
+        Assert.Equal(new[] { "모든 강의", "우리그룹 강의", "새로추가된 강의" }, grid.Select(g => Txt(g, "Text")));
+        Assert.Equal(new[] { "40", "0", "8" }, grid.Select(g => Txt(g, "Count_back/Count")));
 
-        run.Tap(grid[0]);
-        Assert.Equal("모든 강의", Ui.Bar);
-        Assert.Equal(run.App.streamData.Values.Take(10).Select(s => s.title), Ui.Titles(1));
+        Tap(run, grid[0]);
+        Assert.Equal("모든 강의", Bar);
+        Assert.Equal(run.App.streamData.Values.Take(10).Select(s => s.title), Titles(1));
         Assert.False(AppRun.Find("TopTitleBar/Listup").activeSelf);
         for (int n = 20; n <= 40; n += 10)
         {
-            run.ScrollToEnd(1);
-            Assert.Equal(n, Ui.Items(1).Count);
+            ScrollToEnd(run, 1);
+            Assert.Equal(n, Items(1).Count);
         }
-        run.ScrollToEnd(1);
-        Assert.Equal(run.App.streamData.Values.Select(s => s.title), Ui.Titles(1));
+        ScrollToEnd(run, 1);
+        Assert.Equal(run.App.streamData.Values.Select(s => s.title), Titles(1));
 
-        run.Tap("TopTitleBar/Listup");
-        Assert.Equal(1f, Ui.Scroll(1).verticalNormalizedPosition);
-        run.Tap("TopTitleBar/Back");
-        Assert.Equal("카테고리 목록", Ui.Bar);
-        Assert.Equal(3, Ui.Items(1).Count);
+        Tap(run, "TopTitleBar/Listup");
+        Assert.Equal(1f, Scroll(1).verticalNormalizedPosition);
+        Tap(run, "TopTitleBar/Back");
+        Assert.Equal("카테고리 목록", Bar);
+        Assert.Equal(3, Items(1).Count);
 
-        run.Tap(Ui.Items(1)[2]);
-        Assert.Equal("새로추가된 강의", Ui.Bar);
-        Assert.Equal(Enumerable.Range(1033, 8).Select(i => i.ToString()), Ui.Titles(1).Select(t => run.Lecture(t).idx));
+        Tap(run, Items(1)[2]);
+        Assert.Equal("새로추가된 강의", Bar);
+        Assert.Equal(Enumerable.Range(1033, 8).Select(i => i.ToString()), Titles(1).Select(t => Lecture(run, t).idx));
     }
 
     [Fact]
     public void ThemeGridInRowsOfThreeOpensATheme()
     {
         using var run = new AppRun();
-        run.Start();
-        run.Tap("TopMenu/Tab2");
-        Assert.Equal("테마 목록", Ui.Bar);
+        Begin(run);
+        Tap(run, "TopMenu/Tab2");
+        Assert.Equal("테마 목록", Bar);
         Assert.False(AppRun.Find("TopTitleBar/Menu/Find").activeSelf);
-        var rows = Ui.Items(2);
-        Assert.Equal(new[] { "경제·경영", "인문·역사", "과학·기술" }, Enumerable.Range(1, 3).Select(i => Ui.Txt(rows[0], $"MenuItem {i}/Title")));
-        Assert.Equal("자기계발", Ui.Txt(rows[1], "MenuItem 1/Title"));
-        Assert.Equal("10", Ui.Txt(rows[1], "MenuItem 1/Count"));
+        var rows = Items(2);
+        Assert.Equal(new[] { "경제·경영", "인문·역사", "과학·기술" }, Enumerable.Range(1, 3).Select(i => Txt(rows[0], $"MenuItem {i}/Title")));
+        Assert.Equal("자기계발", Txt(rows[1], "MenuItem 1/Title"));
+        Assert.Equal("10", Txt(rows[1], "MenuItem 1/Count"));
         Assert.False(rows[1].transform.Find("MenuItem 2/Title").gameObject.activeSelf);
-        Assert.All(Enumerable.Range(1, 3), i => Assert.Equal("10", Ui.Txt(rows[0], $"MenuItem {i}/Count")));
+        Assert.All(Enumerable.Range(1, 3), i => Assert.Equal("10", Txt(rows[0], $"MenuItem {i}/Count")));
 
         for (int theme = 0; theme < 3; theme++)
         {
-            run.Tap(rows[0].transform.Find($"MenuItem {theme + 1}").gameObject);
-            Assert.Equal(run.App.themeData[theme].title, Ui.Bar);
-            Assert.Equal(10, Ui.Items(2).Count);
-            Assert.All(Ui.Titles(2), t => Assert.Equal(theme + 1, run.Lecture(t).category[0]));
-            run.ScrollToEnd(2);
-            Assert.Equal(10, Ui.Items(2).Count);
-            run.Tap("TopTitleBar/Back");
-            rows = Ui.Items(2);
+            Tap(run, rows[0].transform.Find($"MenuItem {theme + 1}").gameObject);
+            Assert.Equal(run.App.themeData[theme].title, Bar);
+            Assert.Equal(10, Items(2).Count);
+            Assert.All(Titles(2), t => Assert.Equal(theme + 1, Lecture(run, t).category[0]));
+            ScrollToEnd(run, 2);
+            Assert.Equal(10, Items(2).Count);
+            Tap(run, "TopTitleBar/Back");
+            rows = Items(2);
         }
     }
 
@@ -128,99 +129,99 @@ public class MainTests
     public void SearchMatchesTitlesOnEachTabAndIsCleared()
     {
         using var run = new AppRun();
-        run.Start();
-        run.Search("");
-        Assert.Equal("카테고리 목록", Ui.Bar);
-        Assert.Equal(3, Ui.Items(1).Count);
+        Begin(run);
+        Search(run, "");
+        Assert.Equal("카테고리 목록", Bar);
+        Assert.Equal(3, Items(1).Count);
 
-        run.Search("경제,우주");
-        Assert.Equal("카테고리 목록<color=white> [ 경제,우주 ]</color>", Ui.Bar);
-        Assert.Equal(new[] { "<b>경제 기초</b> 1강", "우주의 탄생 1강", "행동 경제학 8강" }, Ui.Titles(1));
-        run.Tap("TopTitleBar/Menu/Find");
+        Search(run, "경제,우주");
+        Assert.Equal("카테고리 목록<color=white> [ 경제,우주 ]</color>", Bar);
+        Assert.Equal(new[] { "<b>경제 기초</b> 1강", "우주의 탄생 1강", "행동 경제학 8강" }, Titles(1));
+        Tap(run, "TopTitleBar/Menu/Find");
         Assert.Equal("경제,우주", run.DialogPart("Group").GetComponent<InputField>().text);
         run.Press("ButtonNo");
         run.Wait(0.6f);
-        Assert.Equal(3, Ui.Items(1).Count);
+        Assert.Equal(3, Items(1).Count);
 
-        run.Tap(Ui.Items(1)[0]);
-        run.Search("9강,10강");
-        Assert.Equal(8, Ui.Items(1).Count);
-        run.Tap("TopTitleBar/Back");
-        Assert.Equal("카테고리 목록", Ui.Bar);
+        Tap(run, Items(1)[0]);
+        Search(run, "9강,10강");
+        Assert.Equal(8, Items(1).Count);
+        Tap(run, "TopTitleBar/Back");
+        Assert.Equal("카테고리 목록", Bar);
 
-        run.Tap("TopMenu/Tab2");
-        run.Tap(Ui.Items(2)[0].transform.Find("MenuItem 3").gameObject);
-        run.Search("1강");
-        Assert.Equal(new[] { "우주의 탄생 1강" }, Ui.Titles(2));
-        run.Tap("TopMenu/Tab1");
-        run.Tap("TopMenu/Tab2");
-        Assert.Equal("테마 목록", Ui.Bar);
+        Tap(run, "TopMenu/Tab2");
+        Tap(run, Items(2)[0].transform.Find("MenuItem 3").gameObject);
+        Search(run, "1강");
+        Assert.Equal(new[] { "우주의 탄생 1강" }, Titles(2));
+        Tap(run, "TopMenu/Tab1");
+        Tap(run, "TopMenu/Tab2");
+        Assert.Equal("테마 목록", Bar);
 
-        run.Tap(Ui.Items(2)[0].transform.Find("MenuItem 1").gameObject);
-        foreach (var cell in Ui.Items(2).Take(2))
+        Tap(run, Items(2)[0].transform.Find("MenuItem 1").gameObject);
+        foreach (var cell in Items(2).Take(2))
         {
-            run.Open(cell);
+            Open(run, cell);
             run.Click("InfoScreen/AddList");
-            run.CloseInfo();
+            CloseInfo(run);
         }
-        run.Tap("TopMenu/Tab3");
-        Assert.Equal(2, Ui.Items(3).Count);
-        run.Search("경제");
-        Assert.Equal(new[] { "<b>경제 기초</b> 1강" }, Ui.Titles(3));
+        Tap(run, "TopMenu/Tab3");
+        Assert.Equal(2, Items(3).Count);
+        Search(run, "경제");
+        Assert.Equal(new[] { "<b>경제 기초</b> 1강" }, Titles(3));
 
-        run.Open(Ui.Items(3)[0]);
+        Open(run, Items(3)[0]);
         run.Click("InfoScreen/Note");
         run.Until(() => AppRun.Find("NoteScreen").activeSelf, 5f, "note screen");
         AppRun.Get<InputField>("NoteScreen/Desc").text = "메모";
         run.Click("NoteScreen/Add");
         run.Press("ButtonOk");
         run.Wait(0.6f);
-        Assert.Equal("<b>경제 기초</b> 1강<color=white> [ 경제 ]</color>", Ui.Bar);
-        var note = Assert.Single(Ui.Items(4));
-        Assert.Equal("메모", Ui.Txt(note, "Desc"));
+        Assert.Equal("<b>경제 기초</b> 1강<color=white> [ 경제 ]</color>", Bar);
+        var note = Assert.Single(Items(4));
+        Assert.Equal("메모", Txt(note, "Desc"));
 
-        run.Tap("TopMenu/Tab3");
-        Assert.Equal(2, Ui.Items(3).Count);
+        Tap(run, "TopMenu/Tab3");
+        Assert.Equal(2, Items(3).Count);
     }
 
     [Fact]
     public void ListTypeSwitchesSmallAndLargeCellsOnAllTabs()
     {
         using var run = new AppRun();
-        run.Start();
-        run.Tap(Ui.Items(1)[0]);
-        run.Open(Ui.Items(1)[1]);
+        Begin(run);
+        Tap(run, Items(1)[0]);
+        Open(run, Items(1)[1]);
         run.Click("InfoScreen/AddList");
-        run.CloseInfo();
-        Assert.All(Ui.Items(1), c => Assert.Equal("CellItem(Clone)", c.name));
-        run.Tap("TopMenu/Tab2");
-        run.Tap(Ui.Items(2)[0].transform.Find("MenuItem 2").gameObject);
-        Assert.All(Ui.Items(2), c => Assert.Equal("CellItem(Clone)", c.name));
+        CloseInfo(run);
+        Assert.All(Items(1), c => Assert.Equal("CellItem(Clone)", c.name));
+        Tap(run, "TopMenu/Tab2");
+        Tap(run, Items(2)[0].transform.Find("MenuItem 2").gameObject);
+        Assert.All(Items(2), c => Assert.Equal("CellItem(Clone)", c.name));
 
-        run.Tap("TopTitleBar/Menu/List");
-        Assert.Equal(10, Ui.Items(2).Count);
-        Assert.All(Ui.Items(2), c => Assert.Equal("CellItemL(Clone)", c.name));
+        Tap(run, "TopTitleBar/Menu/List");
+        Assert.Equal(10, Items(2).Count);
+        Assert.All(Items(2), c => Assert.Equal("CellItemL(Clone)", c.name));
         run.Until(() => File.Exists(run.DataFile("Image/theme2_m.png")), 60f, "medium picture");
-        run.Tap("TopMenu/Tab1");
-        run.Tap(Ui.Items(1)[2]);
-        Assert.All(Ui.Items(1), c => Assert.Equal("CellItemL(Clone)", c.name));
-        run.Tap("TopMenu/Tab3");
-        Assert.Equal("CellItemL(Clone)", Assert.Single(Ui.Items(3)).name);
+        Tap(run, "TopMenu/Tab1");
+        Tap(run, Items(1)[2]);
+        Assert.All(Items(1), c => Assert.Equal("CellItemL(Clone)", c.name));
+        Tap(run, "TopMenu/Tab3");
+        Assert.Equal("CellItemL(Clone)", Assert.Single(Items(3)).name);
 
-        run.Tap("TopTitleBar/Menu/List");
-        Assert.Equal("CellItem(Clone)", Assert.Single(Ui.Items(3)).name);
-        run.Tap("TopMenu/Tab2");
-        run.Tap(Ui.Items(2)[1].transform.Find("MenuItem 1").gameObject);
-        Assert.All(Ui.Items(2), c => Assert.Equal("CellItem(Clone)", c.name));
+        Tap(run, "TopTitleBar/Menu/List");
+        Assert.Equal("CellItem(Clone)", Assert.Single(Items(3)).name);
+        Tap(run, "TopMenu/Tab2");
+        Tap(run, Items(2)[1].transform.Find("MenuItem 1").gameObject);
+        Assert.All(Items(2), c => Assert.Equal("CellItem(Clone)", c.name));
     }
 
     [Fact]
     public void InfoScreenShowsALectureAndEditsMyListFoldersAndStars()
     {
         using var run = new AppRun();
-        run.Start();
-        run.Tap(Ui.Items(1)[0]);
-        run.Open(Ui.Items(1)[0]);
+        Begin(run);
+        Tap(run, Items(1)[0]);
+        Open(run, Items(1)[0]);
         var lecture = run.App.streamData["1001"];
         Assert.Equal("<b>경제 기초</b> 1강", AppRun.Get<Text>("InfoScreen/Title").text);
         Assert.Equal(lecture.content, AppRun.Get<Text>("InfoScreen/Desc").text);
@@ -263,25 +264,25 @@ public class MainTests
         Assert.Equal(new Color32(255, 255, 255, 55), (Color32)rows[1].GetComponent<Image>().color);
         run.Press("ListBack/Content/" + rows[0].name);
         Assert.Equal(run.App.folderData[0].idx, run.App.myListData["1001"].folderIdx);
-        run.CloseInfo();
+        CloseInfo(run);
 
         File.SetLastWriteTimeUtc(picture, new DateTime(2020, 1, 1));
-        run.Open(Ui.Items(1)[0]);
+        Open(run, Items(1)[0]);
         run.Wait(1f);
         Assert.Equal(new DateTime(2020, 1, 1), File.GetLastWriteTimeUtc(picture));
         Assert.NotNull(AppRun.Get<Image>("InfoScreen/Picture").sprite);
-        run.CloseInfo();
+        CloseInfo(run);
 
-        run.Tap("TopMenu/Tab3");
-        Assert.Equal("공부", Ui.Txt(Ui.Items(3)[0], "Edit/Text"));
-        var cell = Ui.Items(3).Single(c => c.name == "CellItem(Clone)");
-        run.Open(cell);
+        Tap(run, "TopMenu/Tab3");
+        Assert.Equal("공부", Txt(Items(3)[0], "Edit/Text"));
+        var cell = Items(3).Single(c => c.name == "CellItem(Clone)");
+        Open(run, cell);
         Assert.True(AppRun.Find("InfoScreen/Star").activeSelf);
         run.Click("InfoScreen/Star/Star3");
         Assert.Equal(3, run.App.myListData["1001"].star);
         Assert.Contains("3", File.ReadAllText(run.DataFile("list_data.json")).Split(',').Last());
         run.Wait(0.6f);
-        var stars = Ui.Items(3).Single(c => c.name == "CellItem(Clone)").transform.Find("Picture/StarSet");
+        var stars = Items(3).Single(c => c.name == "CellItem(Clone)").transform.Find("Picture/StarSet");
         Assert.Equal(new byte[] { 255, 255, 255, 80, 80 }, stars.Cast<Transform>().Select(s => ((Color32)s.GetComponent<Image>().color).a));
         run.Click("InfoScreen/Star/Star3");
         Assert.Equal(0, run.App.myListData["1001"].star);
@@ -290,7 +291,7 @@ public class MainTests
         Assert.Equal("내목록 삭제", run.DialogText("Title"));
         run.Press("ButtonOk");
         Assert.Empty(run.App.myListData);
-        Assert.DoesNotContain(Ui.Items(3), c => c.name == "CellItem(Clone)");
+        Assert.DoesNotContain(Items(3), c => c.name == "CellItem(Clone)");
         Assert.Equal("목록추가", AppRun.Get<Text>("InfoScreen/AddList/Text").text);
 
         run.Click("InfoScreen/Note");
@@ -303,18 +304,23 @@ public class MainTests
     public void OurGroupCategoryListsLecturesOfTheUsersGroups()
     {
         using var run = new AppRun();
-        run.Start();
+        Begin(run);
         run.Click("TopMenu/Info");
-        run.Click(AppRun.Find("UserInfoScreen/GroupBack").transform.Cast<Transform>().Last().gameObject);
-        run.Type("Group", "강남 독서모임");
-        run.Press("ButtonOk");
+        foreach (string group in new[] { "강남 독서모임", "부산 스터디" })
+        {
+            run.Click(AppRun.Find("UserInfoScreen/GroupBack").transform.Cast<Transform>().Last().gameObject);
+            run.Type("Group", group);
+            run.Press("ButtonOk");
+        }
         run.Click("UserInfoScreen/Close");
         run.Wait(0.6f);
 
-        run.Tap(Ui.Items(1)[1]);
-        Assert.Equal("우리그룹 강의", Ui.Bar);
-        var idxs = Ui.Titles(1).Select(t => run.Lecture(t).idx).ToList();
-        Assert.Equal(new[] { "1001", "1006", "1011", "1016", "1021", "1026", "1031", "1036" }, idxs);
+        Tap(run, Items(1)[1]);
+        Assert.Equal("우리그룹 강의", Bar);
+        var idxs = Titles(1).Select(t => Lecture(run, t).idx).ToList();
+        Assert.Equal(new[] { "1001", "1003", "1006", "1008", "1011", "1013", "1016", "1018", "1021", "1023" }, idxs);
+        ScrollToEnd(run, 1);
+        Assert.Equal(16, Items(1).Count);
 
         run.Click("TopMenu/Info");
         run.Click("UserInfoScreen/Refresh");
@@ -322,6 +328,6 @@ public class MainTests
         run.Until(() => AppRun.Find("Login") != null, 10f, "StartScene");
         run.Until(() => AppRun.Find("MainScene") != null, 60f, "MainScene");
         run.Wait(0.6f);
-        Assert.Equal("8", Ui.Txt(Ui.Items(1)[1], "Count_back/Count"));
+        Assert.Equal("16", Txt(Items(1)[1], "Count_back/Count"));
     }
 }
