@@ -280,7 +280,7 @@ public class MainTests
         Assert.True(AppRun.Find("InfoScreen/Star").activeSelf);
         run.Click("InfoScreen/Star/Star3");
         Assert.Equal(3, run.App.myListData["1001"].star);
-        Assert.Contains("3", File.ReadAllText(run.DataFile("list_data.json")).Split(',').Last());
+        Assert.Contains(",3]", File.ReadAllText(run.DataFile("list_data.json")));
         run.Wait(0.6f);
         var stars = Items(3).Single(c => c.name == "CellItem(Clone)").transform.Find("Picture/StarSet");
         Assert.Equal(new byte[] { 255, 255, 255, 80, 80 }, stars.Cast<Transform>().Select(s => ((Color32)s.GetComponent<Image>().color).a));
