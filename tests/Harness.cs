@@ -94,6 +94,7 @@ public sealed class AppRun : IDisposable
     public void SignUp(string id = "newbie", string pass = "pw1")
     {
         Load("StartScene");
+        Until(() => Dialogs.dialog != null, 120f, "login select");
         Press("Button 2");
         Press("ButtonOk");
         Type("UserID", id);
