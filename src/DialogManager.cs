@@ -164,20 +164,25 @@ public class DialogManager : Singleton<DialogManager>
     /// <summary>
     /// The 0.3 s delay matches the wait in CloseDialog(). The caller's callback therefore runs
     /// after the hide animation has had time to play. A null callback is allowed, and then the
-    /// result is dropped.
+    /// result is dropped. The callback is cleared before it runs, so a later dialog's cancel
+    /// never reaches a closed dialog's callback.
     /// </summary>
     IEnumerator ExitDialog(BtnActionType result)
     {
         yield return new WaitForSeconds(0.3f);
-        if (btnCloseCallback != null)
-            btnCloseCallback(result);
+        ButtonCallback callback = btnCloseCallback;
+        btnCloseCallback = null;
+        if (callback != null)
+            callback(result);
     }
 
     IEnumerator ExitDialog(JSONObject result)
     {
         yield return new WaitForSeconds(0.3f);
-        if (btnCloseJsonCallback != null)
-            btnCloseJsonCallback(result);
+        ButtonJsonCallback callback = btnCloseJsonCallback;
+        btnCloseJsonCallback = null;
+        if (callback != null)
+            callback(result);
     }
 
     /// <summary>

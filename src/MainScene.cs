@@ -1317,12 +1317,12 @@ public class MainScene : MonoBehaviour {
             case (int)AppData.PlayerStatus.PlayEnd:
                 RefreshList();
                 // When playback ends in a list other than the one shown, the view moves to the
-                // player's tab and category. The category is set on the current tab before
-                // SelectTab, and SelectTab then resets the new tab's category to -1.
+                // player's tab and category. The category is set after SelectTab, which resets it
+                // to -1.
                 if (app.listData[app.tabIndex].category != player.playCategory || app.tabIndex != player.playTab) {
-                    app.listData[app.tabIndex].category = player.playCategory;
-                    app.listData[player.playTab].isListed = false;
                     SelectTab(player.playTab);
+                    app.listData[app.tabIndex].category = player.playCategory;
+                    ShowListWithRefresh();
                 }
                 break;
             case (int)AppData.PlayerStatus.PlayStart:
