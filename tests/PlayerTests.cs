@@ -83,7 +83,7 @@ static class Lec
         run.App.userData.sdate = now - 3600;
         run.App.userData.edate = now + 30 * 86400;
         run.App.UpdatePurchases();
-        run.Wait(1f);
+        for (int i = 0; i < 50; i++) { EngineRuntime.Step(0.02f); Thread.Sleep(5); }
         run.App.userData.sdate = run.App.userData.edate = 0;
         Restart(run);
         Assert.True(run.App.isPlayDateNow());
@@ -206,6 +206,9 @@ public class PlayerTests
         Assert.Equal(2.088f, Lec.Pl.audioSource.clip.length, 2);
         run.Wait(0.5f);
         Assert.True(Lec.Pl.isPlaying && !Lec.Pl.isPause && Lec.Pl.audioSource.time > last + 0.4f);
+        run.Click("Player/Index");
+        Lec.Slowly(() => run.Dialogs.dialog != null, "time index");
+        run.Press("ButtonCancel");
 
         Lec.Relaunch(run, NetworkReachability.NotReachable);
         Assert.False(run.App.isNetworkOn);
@@ -215,6 +218,8 @@ public class PlayerTests
         Assert.False(Lec.Pl.isStreaming);
         run.Wait(0.3f);
         Assert.True(Lec.Pl.isPlaying && Lec.Pl.audioSource.time > 0.1f);
+        run.Click("Player/Index");
+        Assert.Equal(2, run.DialogPart("ListBack/Content").transform.childCount);
     }
 
     [Fact]
