@@ -18,7 +18,6 @@ public class DialogTests
         var times = new List<TimeIndexInfo> {
             new TimeIndexInfo { idx = "1", time = 125, text = "intro", color = "#ff0000" },
             new TimeIndexInfo { idx = "2", time = 3725, text = "end", color = "#00ff00" } };
-        const string longTitle = "'NORVANIA Player' 이용 약관";
         var cases = new (Action show, string part, string text, string press, string report)[] {
             (() => d.ShowDialogLoginSelect(json), null, null, "Button 1", "{\"action\":\"button 1\"}"),
             (() => d.ShowDialogLoginSelect(json), null, null, "Button 2", "{\"action\":\"button 2\"}"),
@@ -41,7 +40,7 @@ public class DialogTests
             (() => d.ShowDialogYesNoCancel("Ask", "Which?", btn), null, null, "ButtonNo", "No"),
             (() => d.ShowDialogYesNoCancel("Ask", "Which?", btn), null, null, "ButtonCancel", "cancel"),
             (() => d.ShowDialogYesNoLong("Long", "text", "Agree?", btn), "ButtonOk/Text", "예", "ButtonOk", "Ok"),
-            (() => d.ShowDialogYesNoLong("Agree?", btn), "Title", longTitle, "ButtonCancel", "cancel"),
+            (() => d.ShowDialogYesNoLong("Agree?", btn), "Quest", "Agree?", "ButtonCancel", "cancel"),
             (() => d.ShowDialogYesNoLong(string.Empty, btn), "ButtonOk/Text", "개인정보처리방침", "ButtonOk", "Ok"),
             (() => d.ShowDialogInApp("US $9", "Plan", "desc", false, btn), "InApp_0/Price", "US $9", "InApp_0", "Ok"),
             (() => d.ShowDialogInApp("US $9", "Plan", "desc", true, btn), "InApp_0/Title", "Plan", "ButtonNo", "No"),

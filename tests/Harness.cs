@@ -15,6 +15,11 @@ public sealed class AppRun : IDisposable
     public readonly string DataDir = Path.Combine(Path.GetTempPath(), "lecture-test-" + Guid.NewGuid().ToString("N"));
     public readonly LectureServer.Server Server = new LectureServer.Server();
 
+    // Replies and downloads run on pool threads; the 2-core default pool grows too slowly for
+    // waits counted in simulated time.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void MorePoolThreads() => System.Threading.ThreadPool.SetMinThreads(16, 16);
+
     public AppRun()
     {
         EngineRuntime.Reset();

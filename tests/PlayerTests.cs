@@ -67,11 +67,6 @@ sealed class MediaGate : IDisposable
 
 static class Lec
 {
-    // The server stand-in serves each connection on a blocking pool thread: with the 2-core default the pool
-    // starves and replies come late in real time, so a short simulated wait runs out.
-    [System.Runtime.CompilerServices.ModuleInitializer]
-    internal static void MorePoolThreads() => ThreadPool.SetMinThreads(16, 16);
-
     public static Player Pl => Player.Instance;
 
     // Sign-up, then a 30-day period recorded on the server by the app's own purchases_update post, then a restart.

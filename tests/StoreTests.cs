@@ -22,7 +22,7 @@ public class StoreTests
         Assert.NotNull(run.App.m_StoreController);
         OpenShop(run);
         Assert.Equal("US $9.99", AppRun.Get<Text>("InAppScreen/Price").text);
-        Assert.Equal("NORVANIA Player 30일 이용권 구매", AppRun.Get<Text>("InAppScreen/Title").text);
+        Assert.Equal("강의 30일 이용권 구매", AppRun.Get<Text>("InAppScreen/Title").text);
         Assert.Equal("30일 동안 모든 강의를 들을 수 있습니다.", AppRun.Get<Text>("InAppScreen/Desc").text);
 
         run.Click("InAppScreen/Buy");

@@ -42,7 +42,7 @@ namespace LectureServer
                 {
                     TcpClient c;
                     try { c = await l.AcceptTcpClientAsync(); } catch (Exception) { return; }
-                    _ = Task.Run(() => Serve(c));
+                    _ = Serve(c);
                 }
             });
             return ((IPEndPoint)l.LocalEndpoint).Port;
@@ -51,7 +51,7 @@ namespace LectureServer
         public void Stop() { listener?.Stop(); listener = null; }
         public void Dispose() { Stop(); }
 
-        void Serve(TcpClient c)
+        async Task Serve(TcpClient c)
         {
             using (c)
             using (NetworkStream s = c.GetStream())
@@ -59,11 +59,11 @@ namespace LectureServer
                 try
                 {
                     var head = new List<byte>();
+                    byte[] one = new byte[1];
                     while (head.Count < 4 || head[head.Count - 1] != '\n' || head[head.Count - 3] != '\n')
                     {
-                        int b = s.ReadByte();
-                        if (b < 0) return;
-                        head.Add((byte)b);
+                        if (await s.ReadAsync(one, 0, 1) <= 0) return;
+                        head.Add(one[0]);
                     }
                     string[] lines = Encoding.ASCII.GetString(head.ToArray()).Split("\r\n");
                     string[] req = lines[0].Split(' ');
@@ -72,7 +72,7 @@ namespace LectureServer
                         if (h.StartsWith("content-length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(h.Substring(15).Trim());
                     byte[] body = new byte[length];
                     for (int n = 0, r; n < length; n += r)
-                        if ((r = s.Read(body, n, length - n)) <= 0) return;
+                        if ((r = await s.ReadAsync(body, n, length - n)) <= 0) return;
                     Respond(s, req[0], Uri.UnescapeDataString(req[1].Split('?')[0]), ParseForm(Encoding.UTF8.GetString(body)));
                 }
                 catch (IOException) { }
