@@ -15,6 +15,9 @@ public sealed class AppRun : IDisposable
     public readonly string DataDir = Path.Combine(Path.GetTempPath(), "lecture-test-" + Guid.NewGuid().ToString("N"));
     public readonly LectureServer.Server Server = new LectureServer.Server();
 
+    // The engine loop blocks its thread while HTTP runs on pool tasks: keep enough pool threads.
+    static AppRun() => System.Threading.ThreadPool.SetMinThreads(32, 32);
+
     public AppRun()
     {
         EngineRuntime.Reset();
