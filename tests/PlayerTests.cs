@@ -257,7 +257,10 @@ public class PlayerTests
         Assert.True(run.App.myListData.ContainsKey(idx));
         Assert.True(AppRun.Find("NoteScreen").activeSelf);
         Assert.Equal(1.5f, AppRun.Get<NoteScreen>("NoteScreen").noteInfo.markPos, 1);
-        AppRun.Find("NoteScreen").SetActive(false);
+        AppRun.Get<UnityEngine.UI.InputField>("NoteScreen/Desc").text = "mark";
+        run.Click("NoteScreen/Add");
+        run.Press("ButtonOk");
+        run.Wait(0.6f);
 
         run.Click("TopMenu/Tab2");
         Assert.Equal(1, run.App.tabIndex);
@@ -265,6 +268,17 @@ public class PlayerTests
         Assert.Equal(0, run.App.tabIndex);
         Assert.Equal(0, run.App.listData[0].category);
         Assert.Contains(run.App.listData[0].cellList, c => c.idx == idx);
+
+        // The saved note's play button plays its lecture from the note's position.
+        run.Click("Player/Play");
+        run.Click("TopMenu/Tab4");
+        run.Wait(0.6f);
+        run.Click(run.App.listData[3].categoryList[0].text.gameObject);
+        run.Wait(0.6f);
+        run.Click(run.App.listData[3].cellList[0].obj.transform.Find("Bottom/Play").gameObject);
+        Lec.Slowly(() => Lec.Pl.isPlaying && !Lec.Pl.isPause && Lec.Pl.audioSource.clip != null, "note play");
+        Assert.Equal(idx, Lec.Pl.playIdx);
+        Assert.InRange(Lec.Pl.audioSource.time, 1.4f, 2.5f);
     }
 
     [Fact]
