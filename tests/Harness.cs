@@ -23,6 +23,8 @@ public sealed class AppRun : IDisposable
         EngineRuntime.Reset();
         Directory.CreateDirectory(DataDir);
         Application.dataPath = Application.persistentDataPath = DataDir;
+        // Lecture downloads come at once; playback tests hold them back with their own gate.
+        Server.MediaBytesPerSecond = 0;
         Application.HostMap["www.lecture-mall.example"] = "127.0.0.1:" + Server.Start();
     }
 

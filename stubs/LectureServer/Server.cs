@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -23,6 +24,10 @@ namespace LectureServer
         readonly string dir;
         readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
         TcpListener listener;
+
+        // Lecture MP3s arrive at this many bytes a second, as over a network, so that playback
+        // starts streaming before the download ends; 0 sends them at once.
+        public int MediaBytesPerSecond = 48000;
 
         public Server(string dataDir = null)
         {
@@ -109,18 +114,25 @@ namespace LectureServer
             else if ((method == "GET" || method == "HEAD") && local != null && File.Exists(local))
             {
                 byte[] data = File.ReadAllBytes(local);
-                Send(s, "200 OK", file.Groups[1].Value == "lecimg" ? "image/png" : "audio/mpeg", data, method == "GET");
+                bool media = file.Groups[1].Value == "lecmp3";
+                Send(s, "200 OK", media ? "audio/mpeg" : "image/png", data, method == "GET", media ? MediaBytesPerSecond : 0);
                 return;
             }
             Send(s, "404 Not Found", "text/plain", Encoding.ASCII.GetBytes("not found"), method != "HEAD");
         }
 
-        static void Send(Stream s, string status, string type, byte[] body, bool withBody)
+        static void Send(Stream s, string status, string type, byte[] body, bool withBody, int bytesPerSecond = 0)
         {
             string head = "HTTP/1.1 " + status + "\r\nContent-Type: " + type + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n";
             s.Write(Encoding.ASCII.GetBytes(head));
-            if (withBody) s.Write(body);
             s.Flush();
+            int chunk = bytesPerSecond > 0 ? Math.Max(1, bytesPerSecond / 10) : body.Length;
+            for (int sent = 0; withBody && sent < body.Length; sent += chunk)
+            {
+                if (sent > 0) Thread.Sleep(100);
+                s.Write(body, sent, Math.Min(chunk, body.Length - sent));
+                s.Flush();
+            }
         }
 
         JsonNode Read(string name) { return JsonNode.Parse(File.ReadAllText(Path.Combine(dir, name))); }
