@@ -14,6 +14,16 @@ using UnityEngine.UI;
 static class Program
 {
     static readonly List<Component> controls = new List<Component>();
+    static readonly Stopwatch clock = new Stopwatch();
+    static double last;
+
+    // One frame carrying the real time since the last one.
+    static void StepToNow()
+    {
+        double now = clock.Elapsed.TotalSeconds;
+        EngineRuntime.Step((float)(now - last));
+        last = now;
+    }
 
     static int Main(string[] args)
     {
@@ -60,17 +70,16 @@ static class Program
         }) { IsBackground = true }.Start();
 
         SceneManager.LoadScene("StartScene");
-        var clock = Stopwatch.StartNew();
-        double last = 0, lastLook = 0;
+        clock.Start();
+        double lastLook = 0;
         string shown = null;
         while (!EngineRuntime.QuitRequested)
         {
-            double now = clock.Elapsed.TotalSeconds;
-            EngineRuntime.Step((float)(now - last));
-            last = now;
+            StepToNow();
+            double now = last;
             if (commands.TryTake(out string command))
             {
-                if (!Run(command.Trim(), clock, ref last)) break;
+                if (!Run(command.Trim())) break;
                 EngineRuntime.Step(0f);
                 shown = Show(null);
                 lastLook = now;
@@ -87,7 +96,7 @@ static class Program
         return 0;
     }
 
-    static bool Run(string command, Stopwatch clock, ref double last)
+    static bool Run(string command)
     {
         string[] words = command.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return true;
@@ -123,9 +132,7 @@ static class Program
                 while (clock.Elapsed.TotalSeconds < until && !EngineRuntime.QuitRequested)
                 {
                     Thread.Sleep(30);
-                    double now = clock.Elapsed.TotalSeconds;
-                    EngineRuntime.Step((float)(now - last));
-                    last = now;
+                    StepToNow();
                 }
                 return true;
         }

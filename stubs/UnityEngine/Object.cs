@@ -97,35 +97,17 @@ namespace UnityEngine
         {
             bool found = false;
             foreach (var mb in comps.OfType<MonoBehaviour>().ToList())
-            {
-                var m = EngineRuntime.Method(mb.GetType(), methodName);
-                if (m == null) continue;
-                found = true;
-                try { m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { value }); }
-                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
-            }
+                if (EngineRuntime.Method(mb.GetType(), methodName) != null)
+                {
+                    found = true;
+                    EngineRuntime.Call(mb, methodName, value);
+                }
             if (!found) Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        public static GameObject Find(string name)
-        {
-            foreach (var root in EngineRuntime.SceneObjects().Where(g => g.transform.parent == null).ToList())
-            {
-                if (!root.activeInHierarchy) continue;
-                if (name.Contains('/'))
-                {
-                    string n = name.TrimStart('/'); int i = n.IndexOf('/');
-                    if (i < 0) { if (root.name == n) return root; continue; }
-                    if (root.name != n.Substring(0, i)) continue;
-                    var t = root.transform.Find(n.Substring(i + 1));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                    continue;
-                }
-                var hit = root.transform.Walk().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-                if (hit != null) return hit;
-            }
-            return null;
-        }
+        // The first active object of that name, root by root.
+        public static GameObject Find(string name) =>
+            EngineRuntime.RootObjects.SelectMany(r => r.transform.Walk()).FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     }
 
     public class Component : Object
