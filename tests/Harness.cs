@@ -102,12 +102,24 @@ public sealed class AppRun : IDisposable
         Until(() => Dialogs.dialog != null, 120f, "login select");
         Press("Button 2");
         Press("ButtonOk");
+        CreateUser(id, pass);
+        UntilMain();
+    }
+
+    // Fills the open create dialog and sends it.
+    public void CreateUser(string id, string pass)
+    {
         Type("UserID", id);
         Type("UserPass", pass);
         Type("UserName", "Kim");
         Type("UserPhone", "010-0000-0000");
         Press("ButtonOk");
-        Until(() => Find("MainScene") != null, 120f, "MainScene");
+    }
+
+    // Steps until MainScene is loaded (calling each every frame), then lets it settle.
+    public void UntilMain(Action each = null)
+    {
+        Until(() => { each?.Invoke(); return Find("MainScene") != null; }, 120f, "MainScene");
         Wait(0.5f);
     }
 }

@@ -17,20 +17,11 @@ static class MainUi
     public static string Bar => AppRun.Get<Text>("TopTitleBar/Back/Text").text;
     public static ScrollRect Scroll(int tab) => AppRun.Get<ScrollRect>($"MainScene/TabPage {tab}");
 
-    // SignUp, waiting longer for the first server reply (real time on a loaded machine).
+    // SignUp, then the list's input delay.
     public static void Begin(AppRun run)
     {
-        run.Load("StartScene");
-        run.Until(() => run.Dialogs.dialog != null, 120f, "login select");
-        run.Press("Button 2");
-        run.Press("ButtonOk");
-        run.Type("UserID", "newbie");
-        run.Type("UserPass", "pw1");
-        run.Type("UserName", "Kim");
-        run.Type("UserPhone", "010-0000-0000");
-        run.Press("ButtonOk");
-        run.Until(() => AppRun.Find("MainScene") != null, 120f, "MainScene");
-        run.Wait(1.1f);
+        run.SignUp();
+        run.Wait(0.6f);
     }
     public static void Tap(AppRun run, GameObject o) { run.Click(o); run.Wait(0.6f); }
     public static void Tap(AppRun run, string path) => Tap(run, AppRun.Find(path));

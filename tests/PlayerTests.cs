@@ -72,7 +72,6 @@ static class Lec
     // Sign-up, then a 30-day period recorded on the server by the app's own purchases_update post, then a restart.
     public static void SignUpPaid(AppRun run)
     {
-        Warm(run);
         run.SignUp();
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         run.App.userData.sdate = now - 3600;
@@ -87,8 +86,8 @@ static class Lec
     public static void Restart(AppRun run)
     {
         run.Load("StartScene");
-        run.Until(() => AppRun.Find("MainScene") != null, 120f, "MainScene");
-        run.Wait(0.7f);
+        run.UntilMain();
+        run.Wait(0.2f);
     }
 
     // A fresh engine on the same data folder, as a new start of the app.
@@ -130,13 +129,6 @@ static class Lec
         }
     }
 
-    // A first start that waits long for the cold server and client, before the harness's sign-up.
-    public static void Warm(AppRun run)
-    {
-        run.Load("StartScene");
-        run.Until(() => run.Dialogs.dialog != null, 300f, "first start");
-    }
-
     public static void PlayLocal(AppRun run, MediaGate gate, int cell)
     {
         Open(run, cell);
@@ -167,7 +159,6 @@ public class PlayerTests
     public void GateRefusesOutsideAPeriodAndSendsToTheShop()
     {
         using var run = new AppRun();
-        Lec.Warm(run);
         run.SignUp();
         Lec.Open(run, 0);
         run.Click("InfoScreen/Play");
@@ -285,7 +276,6 @@ public class PlayerTests
     public void BackKeyClosesTheTopThenGoesBackThenAsksToExit()
     {
         using var run = new AppRun();
-        Lec.Warm(run);
         run.SignUp();
         run.Click("TopMenu/Info");
         Assert.True(AppRun.Find("UserInfoScreen").activeSelf);

@@ -31,21 +31,6 @@ static class StartKit
         File.WriteAllText(path, s.ToJsonString());
     }
 
-    public static void Create(AppRun run, string id, string pass)
-    {
-        run.Type("UserID", id);
-        run.Type("UserPass", pass);
-        run.Type("UserName", "Kim");
-        run.Type("UserPhone", "010-0000-0000");
-        run.Press("ButtonOk");
-    }
-
-    public static void UntilMain(AppRun run, Action each = null)
-    {
-        run.Until(() => { each?.Invoke(); return AppRun.Find("MainScene") != null; }, 120f, "MainScene");
-        run.Wait(0.5f);
-    }
-
     public static Slider Bar => AppRun.Find("Login/DownloadBar")?.GetComponent<Slider>();
 
     // StartScene again (as the user page's restart does); the download bar's max, 0 if never shown.
@@ -53,7 +38,7 @@ static class StartKit
     {
         float max = 0;
         run.Load("StartScene");
-        UntilMain(run, () => { if (Bar != null && Bar.gameObject.activeSelf) max = Bar.maxValue; });
+        run.UntilMain(() => { if (Bar != null && Bar.gameObject.activeSelf) max = Bar.maxValue; });
         return max;
     }
 
@@ -72,8 +57,8 @@ public class StartTests
         run.Press("Button 2");
         Assert.True(run.DialogText("ListBack/Content/Desc").Length > 2000);
         run.Press("ButtonOk");
-        StartKit.Create(run, "newbie", "pw1");
-        StartKit.UntilMain(run);
+        run.CreateUser("newbie", "pw1");
+        run.UntilMain();
         Assert.True(run.App.isLoginOn);
         Assert.Equal(("newbie", "Kim", "010-0000-0000"), (run.App.userData.userId, run.App.userData.name, run.App.userData.hphone));
         Assert.Equal(40, run.App.streamData.Count);
@@ -88,7 +73,7 @@ public class StartTests
         run.Load("StartScene");
         run.Press("Button 2");
         run.Press("ButtonOk");
-        StartKit.Create(run, "tester", "pw");
+        run.CreateUser("tester", "pw");
         Assert.Equal("Server Error", run.DialogText("Title"));
         Assert.Equal("이미 사용 중인 아이디입니다.", run.DialogText("Desc"));
         run.Press("ButtonOk");
@@ -123,7 +108,7 @@ public class StartTests
         run.Press("ButtonOk");
         Assert.Equal("기기 변경", run.DialogText("Title"));
         run.Press("ButtonOk");
-        StartKit.UntilMain(run);
+        run.UntilMain();
         Assert.Equal(("tester", "홍길동"), (run.App.userData.userId, run.App.userData.name));
         Assert.True(File.Exists(run.DataFile("user_data.json")));
         Assert.False(EngineRuntime.QuitRequested);
@@ -180,7 +165,7 @@ public class StartTests
         run.Wait(2f);
         Application.HostMap[StartKit.Host] = to;
         run.App.httpCallback(new JSONObject("{\"error\":\"no rows\"}"));
-        StartKit.UntilMain(run);
+        run.UntilMain();
         Assert.Equal(30, run.App.streamData.Count);
         Assert.False(File.Exists(run.DataFile("stream_0001.json")));
         Assert.Equal(3, (int)StartKit.Saved(run)["specVersion"]);
@@ -196,7 +181,7 @@ public class StartTests
         Application.dataPath = Application.persistentDataPath = run.DataDir;
         Application.internetReachability = NetworkReachability.NotReachable;
         run.Load("StartScene");
-        StartKit.UntilMain(run);
+        run.UntilMain();
         Assert.False(run.App.isNetworkOn);
         Assert.Equal("walker", run.App.userData.userId);
         Assert.Equal(40, run.App.streamData.Count);
@@ -226,8 +211,8 @@ public class StartTests
         if (exits) return;
         run.Press("Button 2");
         run.Press("ButtonOk");
-        StartKit.Create(run, "voter", "pw");
-        StartKit.UntilMain(run);
+        run.CreateUser("voter", "pw");
+        run.UntilMain();
         Assert.Equal("설문 A", (string)Assert.Single(StartKit.Saved(run)["voteData"].AsArray()));
     }
 }

@@ -17,7 +17,6 @@ public class StoreTests
     {
         using var run = new AppRun();
         Application.platform = RuntimePlatform.IPhonePlayer;
-        Lec.Warm(run);
         run.SignUp();
         Assert.NotNull(run.App.m_StoreController);
         OpenShop(run);
