@@ -1359,10 +1359,10 @@ public class MainScene : MonoBehaviour {
                 break;
             case 2:
                 app.listData[3].isListed = false;
-                app.tabIndex = 3;
-                // Status 2 opens the lecture's notes if it already has any, otherwise the note
-                // editor for a new note at position 0.
+                // Status 2 opens the lecture's notes on the notes tab if it already has any,
+                // otherwise the note editor for a new note at position 0 on the current tab.
                 if (app.noteListData.ContainsKey(streamIdx)) {
+                    app.tabIndex = 3;
                     app.listData[app.tabIndex].category = app.noteListData[streamIdx].index;
                     showNoteList = app.noteListData[streamIdx];
                     ShowList();

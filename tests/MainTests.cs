@@ -287,7 +287,7 @@ public class MainTests
 
         run.Click("InfoScreen/Note");
         run.Until(() => AppRun.Find("NoteScreen").activeSelf, 5f, "note screen");
-        Assert.Equal(3, run.App.tabIndex);
+        Assert.Equal(2, run.App.tabIndex);
         Assert.Equal("<b>경제 기초</b> 1강", AppRun.Get<Text>("NoteScreen/Title").text);
     }
 

@@ -285,6 +285,8 @@ public class PlayerTests
         Assert.True(AppRun.Find("InfoScreen").activeSelf);
         Lec.Back(run);
         Assert.False(AppRun.Find("InfoScreen").activeSelf);
+        Lec.Open(run, 0); run.Click("InfoScreen/Note"); run.Wait(0.6f);
+        Lec.Back(run);
         Assert.Equal(0, run.App.listData[0].category);
         Lec.Back(run);
         Assert.Equal(-1, run.App.listData[0].category);
