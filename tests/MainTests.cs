@@ -25,7 +25,7 @@ static class MainUi
     }
     public static void Tap(AppRun run, GameObject o) { run.Click(o); run.Wait(0.6f); }
     public static void Tap(AppRun run, string path) => Tap(run, AppRun.Find(path));
-    public static void ScrollToEnd(AppRun run, int tab) { Scroll(tab).verticalNormalizedPosition = 0.5f; Scroll(tab).verticalNormalizedPosition = 0; run.Wait(0.6f); }
+    public static void ScrollToEnd(AppRun run, int tab) { Scroll(tab).verticalNormalizedPosition = 0; run.Wait(0.6f); }
 
     public static StreamInfo Lecture(AppRun run, string title) => run.App.streamData.Values.Single(s => s.title == title);
 

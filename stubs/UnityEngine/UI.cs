@@ -117,7 +117,8 @@ namespace UnityEngine.UI
         Vector2 pos = new Vector2(0, 1);
         public RectTransform content { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-        public float verticalNormalizedPosition { get => pos.y; set { if (pos.y == value) return; pos.y = value; onValueChanged.Invoke(pos); } }
+        // Every set fires, as a drag to the bottom does in Unity: there, added cells move the list off the bottom first.
+        public float verticalNormalizedPosition { get => pos.y; set { pos.y = value; onValueChanged.Invoke(pos); } }
     }
 
     public static class LayoutRebuilder
