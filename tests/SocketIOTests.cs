@@ -43,6 +43,12 @@ public class SocketIOTests
         Assert.Equal(-1, got.id);
         Assert.Equal(1, (int)got.json[0].n);
 
+        // A packet that holds only a namespace, as a CONNECT to it, has no id and no body.
+        got = RoundTrip(new Packet { enginePacketType = EnginePacketType.MESSAGE, socketPacketType = SocketPacketType.CONNECT, nsp = "/lecture" }, out wire);
+        Assert.Equal("40/lecture,", wire);
+        Assert.Equal((SocketPacketType.CONNECT, "/lecture", -1), (got.socketPacketType, got.nsp, got.id));
+        Assert.Null(got.json);
+
         // Engine packets other than MESSAGE carry their type digit alone.
         got = RoundTrip(new Packet { enginePacketType = EnginePacketType.PING, nsp = "/chat", id = 3 }, out wire);
         Assert.Equal("2", wire);

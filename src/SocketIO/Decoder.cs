@@ -53,7 +53,7 @@ namespace SocketIO
 					packet.nsp = "/";
 
 				// packet id
-				var c = packetString[idx + 1];
+				var c = idx + 1 < packetString.Length ? packetString[idx + 1] : ' ';
 				if (c != ' ' && char.IsNumber(c))
 				{
 					var id = new StringBuilder();
