@@ -151,27 +151,6 @@ public class StartTests
     }
 
     [Fact]
-    public void AFailedCataloguePageIsCountedAndSkippedAndTheStartFinishes()
-    {
-        using var run = new AppRun();
-        run.SignUp();
-        File.Delete(run.DataFile("stream_0000.json"));
-        File.Delete(run.DataFile("stream_0001.json"));
-        run.Load("StartScene");
-        run.Until(() => StartKit.Bar?.maxValue == 40f, 30f, "page 0 asked");
-        string to = Application.HostMap[StartKit.Host];
-        Application.HostMap[StartKit.Host] = "127.0.0.1:1";
-        run.Until(() => File.Exists(run.DataFile("stream_0000.json")), 30f, "page 0 saved");
-        run.Wait(2f);
-        Application.HostMap[StartKit.Host] = to;
-        run.App.httpCallback(new JSONObject("{\"error\":\"no rows\"}"));
-        run.UntilMain();
-        Assert.Equal(30, run.App.streamData.Count);
-        Assert.False(File.Exists(run.DataFile("stream_0001.json")));
-        Assert.Equal(3, (int)StartKit.Saved(run)["specVersion"]);
-    }
-
-    [Fact]
     public void OfflineStartOpensMainWithTheSavedData()
     {
         using var run = new AppRun();

@@ -13,7 +13,7 @@ public class StoreTests
     }
 
     [Fact]
-    public void InAppSubscriptionFailsUnpaidRestoresAndSucceedsWhenPaid()
+    public void InAppSubscriptionFailsUnpaidSucceedsWhenPaidAndIsRestored()
     {
         using var run = new AppRun();
         Application.platform = RuntimePlatform.IPhonePlayer;
@@ -30,12 +30,6 @@ public class StoreTests
         Assert.False(run.App.CheckPlayDate());
         Assert.Equal("", AppRun.Get<Text>("UserInfoScreen/Desc5").text);
 
-        OpenShop(run);
-        run.Click("InAppScreen/Restore");
-        Assert.True(AppRun.Find("UserInfoScreen").activeSelf);
-        Assert.Null(AppRun.Find("UserInfoScreen/LoadingBack(Clone)"));
-        Assert.False(run.App.CheckPlayDate());
-
         StoreStandIn.Paid = true;
         OpenShop(run);
         run.Click("InAppScreen/Buy");
@@ -49,6 +43,14 @@ public class StoreTests
         OpenShop(run);
         Assert.EndsWith("구독중", AppRun.Get<Text>("InAppScreen/Title").text);
         Assert.Equal("이미 구독중 입니다.", AppRun.Get<Text>("InAppScreen/Desc").text);
+
+        // As on a new install, the app holds no period and the store holds the purchase: restoring
+        // asks the store, and its answer brings the period back.
+        long edate = run.App.userData.edate;
+        run.App.userData.sdate = run.App.userData.edate = 0;
+        run.Click("InAppScreen/Restore");
+        Assert.Equal(edate, run.App.userData.edate);
+        Assert.Null(AppRun.Find("UserInfoScreen/LoadingBack(Clone)"));
 
         Lec.Restart(run);
         Assert.Equal(30, run.App.userData.period);
