@@ -18,12 +18,12 @@ public class AppData : Singleton<AppData>
     public int specVersion = 0;
     public bool showLog = false;
 
-    public string start_url = "http://www.lecture-mall.example/player_00/start.php";
-    public string user_url = "http://www.lecture-mall.example/player_00/profile.php";
-    public string join_url = "http://www.lecture-mall.example/player_00/join.php";
-    public string spec_url = "http://www.lecture-mall.example/player_00/get_spec.php";
-    public string data_url = "http://www.lecture-mall.example/player_00/get_lecture.php";
-    public string inapp_url = "http://www.lecture-mall.example/player_00/inapp.php";
+    public string start_url = "https://www.lecture-mall.example/player_00/start.php";
+    public string user_url = "https://www.lecture-mall.example/player_00/profile.php";
+    public string join_url = "https://www.lecture-mall.example/player_00/join.php";
+    public string spec_url = "https://www.lecture-mall.example/player_00/get_spec.php";
+    public string data_url = "https://www.lecture-mall.example/player_00/get_lecture.php";
+    public string inapp_url = "https://www.lecture-mall.example/player_00/inapp.php";
     public string image_url = "http://www.lecture-mall.example/admin/data/lecimg/";
 
     public string test_url = "http://www.dev-studio.example/player_test/test.php";
@@ -966,7 +966,7 @@ public class AppData : Singleton<AppData>
 
     public float _FLT_A (JSONObject data, int index = -1)
     {
-        return index >= data.Count ? 0 : ( ( index >= 0 ) ? (short)data[index].f : (short)data[arrayCounter++].f );
+        return index >= data.Count ? 0 : ( ( index >= 0 ) ? data[index].f : data[arrayCounter++].f );
     }
 
     public bool _BOL_A (JSONObject data, int index = -1)
@@ -1331,7 +1331,7 @@ public class AppData : Singleton<AppData>
 
         yield return www;
 
-        if( cellInfo.picture != null )
+        if( cellInfo.picture != null && string.IsNullOrEmpty(www.error) )
         {
             Texture2D loadTexture = new Texture2D(4, 4, TextureFormat.ARGB32, false);
             www.LoadImageIntoTexture(loadTexture);
@@ -1354,6 +1354,7 @@ public class AppData : Singleton<AppData>
         {
             Debug.LogFormat("   --> DownLoad fail : {0} / {1}", www.error, url);
         }
+        www.Dispose();
 
         // Update
         if(cellInfo.callback != null)
@@ -1500,8 +1501,6 @@ public class AppData : Singleton<AppData>
         // add default
         Log("-----> PostRequest : " + url);
         bodyJsonString.AddField("app_version", appVersion);
-        httpCallback = callback;
-        httpErrorCallback = errorCallback;
         
         using (UnityWebRequest request = UnityWebRequest.Post(url, bodyJsonString))
         {
@@ -1516,6 +1515,10 @@ public class AppData : Singleton<AppData>
             if(request.isNetworkError || request.isHttpError)
             {
                 Log("  ==> Error: " + request.downloadHandler.text);
+                if(errorCallback != null)
+                {
+                    errorCallback(null);
+                }
             }
             else
             {
@@ -1531,6 +1534,12 @@ public class AppData : Singleton<AppData>
                     {
                         callback(jsonResult);                    
                     }
+                }
+                else
+                {
+                    // Kept only for the dialog just shown, which answers this request.
+                    httpCallback = callback;
+                    httpErrorCallback = errorCallback;
                 }
             }
         }

@@ -146,6 +146,7 @@ public class DialogManager : Singleton<DialogManager>
     /// </summary>
     private void CloseDialog(BtnActionType result)
     {
+        if (!isTouchActive) return;
         isTouchActive = false;
         StartCoroutine(CloseDialog());
         StartCoroutine(ExitDialog(result));
@@ -156,6 +157,7 @@ public class DialogManager : Singleton<DialogManager>
     /// </summary>
     private void CloseDialog(JSONObject result)
     {
+        if (!isTouchActive) return;
         isTouchActive = false;
         StartCoroutine(CloseDialog());
         StartCoroutine(ExitDialog(result));

@@ -179,6 +179,7 @@ public class InfoScreen : MonoBehaviour {
         {
             app.DeleteMyListData(cellInfo.idx);
 
+            starObj.SetActive(false);
             SetAddListButton(false);
 
             refreshCallback(0, dataInfo.idx);

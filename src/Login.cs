@@ -59,6 +59,7 @@ public class Login : MonoBehaviour
     {
         if (!app.isNetworkOn)
         {
+            specVersion = app.saveData.specVersion;
             StartCoroutine(StartMain());
             return;
         }

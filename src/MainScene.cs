@@ -393,7 +393,7 @@ public class MainScene : MonoBehaviour {
                                 app.listData[app.tabIndex].categoryList.Add(newFolder);
                             }
                             foreach (KeyValuePair<string, MyListInfo> single in app.myListData) {
-                                if (!app.myListData[single.Key].isShow) {
+                                if (!app.myListData[single.Key].isShow && listIndex < tabItemMax) {
                                     // Entries already shown under an earlier folder are skipped by
                                     // the isShow check, so each entry is listed once.
                                     if ((folderIndex >= 0 && app.folderData[folderIndex].idx == single.Value.folderIdx) || folderIndex < 0) {

@@ -63,6 +63,7 @@ public class NoteScreen : MonoBehaviour {
         noteInfo = nInfo;
         isNewNote = newFlag;
         refreshCallback = callback;
+        app = AppData.Instance;
         
         // noteInfo.streamIdx must be a valid index into app.streamData, or this throws.
         titleText.text = app.streamData[noteInfo.streamIdx].title;

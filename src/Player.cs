@@ -320,7 +320,8 @@ public class Player : Singleton<Player>
     private string GetPlayListURI(string idx)
     {
         // Online and logged in with no saved copy: stream from the remote link. Otherwise a saved
-        // file is used only if it exists, else an empty string.
+        // file is used only if it exists; logged out with no saved copy, the path it would be saved
+        // to; else an empty string.
         if (app.isNetworkOn && app.isLoginOn && !app.streamLocalData.ContainsKey(idx))
         {
             app.Log("  --> is Remote URI : " + app.streamData[idx].linkUrl);
@@ -338,7 +339,7 @@ public class Player : Singleton<Player>
             } 
             else if (!app.isLoginOn)
             {
-                return "file://"+app.streamLocalData[idx].localPath; 
+                return "file://"+app.GetStreamLocalPath(idx); 
             }
         }
         return string.Empty;

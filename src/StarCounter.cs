@@ -17,18 +17,13 @@ public class StarCounter : MonoBehaviour
 
 	RefreshCallback refreshCallback;
 
-	StarType starType;
-	bool isTouchOn;
+	StarType starType = StarType.Normal;
+	bool isTouchOn = true;
 
-	int starCount;
+	int starCount = -1;
 
 	void Start()
 	{
-		// Start overwrites these, so setter calls made before Start runs are lost.
-		starType = StarType.Normal;
-		isTouchOn = true;
-
-		starCount = -1;
 		for (int i = 0; i < starBtn.Length; i++)
 		{
 			// Per-iteration copy gives each listener its own value; the star at index i sets

@@ -70,9 +70,7 @@ public class DialogTests
                 run.Wait(0.1f);
             }
             else run.Press(c.press);
-            // A plain dialog's cancel reaches the JSON callback left by an earlier dialog when one is set.
-            Assert.True(string.Equals(c.report, got, StringComparison.OrdinalIgnoreCase) || c.report == "cancel" && got == "{\"action\":\"cancel\"}",
-                c.press + " reported " + got);
+            Assert.True(string.Equals(c.report, got, StringComparison.OrdinalIgnoreCase), c.press + " reported " + got);
         }
 
         d.ShowDialogInApp("US $9", "Plan", "desc", true, btn);
@@ -80,6 +78,16 @@ public class DialogTests
         run.Click(run.DialogPart("InApp_0"));
         run.Wait(0.5f);
         Assert.True(got == null && d.dialog != null);
+
+        // A second tap while the dialog closes is ignored and leaves the dialog its callback opened.
+        int calls = 0;
+        d.ShowDialogOk("Notice", "Body", a => { if (++calls == 1) d.ShowDialogOk("Next", "Body"); });
+        UnityEngine.GameObject ok = run.DialogPart("ButtonOk");
+        run.Click(ok);
+        run.Click(ok);
+        run.Wait(0.5f);
+        Assert.Equal(1, calls);
+        Assert.Equal("Next", run.DialogText("Title"));
     }
 
     static List<UnityEngine.Transform> List(AppRun run)

@@ -264,6 +264,17 @@ public class MainTests
         Assert.NotNull(AppRun.Get<Image>("InfoScreen/Picture").sprite);
         CloseInfo(run);
 
+        // A picture the server lacks is not cached.
+        string map = Application.HostMap[StartKit.Host];
+        using (StartKit.OwnServer(run, out _))
+        {
+            Open(run, Items(1)[1]);
+            run.Wait(1f);
+            Assert.False(File.Exists(run.DataFile("Image/theme2_l.png")));
+            CloseInfo(run);
+        }
+        Application.HostMap[StartKit.Host] = map;
+
         Tap(run, "TopMenu/Tab3");
         Assert.Equal("공부", Txt(Items(3)[0], "Edit/Text"));
         var cell = Items(3).Single(c => c.name == "CellItem(Clone)");
@@ -275,8 +286,14 @@ public class MainTests
         run.Wait(0.6f);
         var stars = Items(3).Single(c => c.name == "CellItem(Clone)").transform.Find("Picture/StarSet");
         Assert.Equal(new byte[] { 255, 255, 255, 80, 80 }, stars.Cast<Transform>().Select(s => ((Color32)s.GetComponent<Image>().color).a));
+        // After a restart, tapping the saved rating clears it on screen too.
+        CloseInfo(run);
+        Lec.Restart(run);
+        Tap(run, "TopMenu/Tab3");
+        Open(run, Items(3).Single(c => c.name == "CellItem(Clone)"));
         run.Click("InfoScreen/Star/Star3");
         Assert.Equal(0, run.App.myListData["1001"].star);
+        Assert.All(AppRun.Find("InfoScreen/Star").transform.Cast<Transform>(), s => Assert.Equal(80, ((Color32)s.GetComponent<Image>().color).a));
 
         run.Click("InfoScreen/AddList");
         Assert.Equal("내목록 삭제", run.DialogText("Title"));
@@ -284,6 +301,7 @@ public class MainTests
         Assert.Empty(run.App.myListData);
         Assert.DoesNotContain(Items(3), c => c.name == "CellItem(Clone)");
         Assert.Equal("목록추가", AppRun.Get<Text>("InfoScreen/AddList/Text").text);
+        Assert.False(AppRun.Find("InfoScreen/Star").activeSelf);
 
         run.Click("InfoScreen/Note");
         run.Until(() => AppRun.Find("NoteScreen").activeSelf, 5f, "note screen");

@@ -78,6 +78,10 @@ public class StartTests
         Assert.Equal("이미 사용 중인 아이디입니다.", run.DialogText("Desc"));
         run.Press("ButtonOk");
         Assert.Equal("tester", run.DialogPart("UserID").GetComponent<InputField>().text);
+        // With the server gone, the failed request brings the create dialog back.
+        run.Server.Stop();
+        run.Press("ButtonOk");
+        Assert.Equal("tester", run.DialogPart("UserID").GetComponent<InputField>().text);
         run.Press("ButtonCancel");
         run.Press("Button 2");
         Assert.False(EngineRuntime.QuitRequested);

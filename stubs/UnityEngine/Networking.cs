@@ -37,7 +37,8 @@ namespace UnityEngine
         internal byte[] Data { get { lock (body) return body.ToArray(); } }
         internal string Header(string name) => headers != null && headers.TryGetValue(name, out string v) ? v : null;
 
-        // Like a hosts file: a mapped host name goes to the 127.0.0.1:PORT given for it (plain HTTP).
+        // Like a hosts file: a mapped host name goes to the 127.0.0.1:PORT given for it, in plain HTTP for
+        // https URLs too (the server stand-in on this machine speaks no TLS).
         internal static string MapUrl(string url)
         {
             if (!Uri.TryCreate(url, UriKind.Absolute, out Uri u) || !Application.HostMap.TryGetValue(u.Host, out string to)) return url;
