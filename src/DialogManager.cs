@@ -671,18 +671,18 @@ public class DialogManager : Singleton<DialogManager>
         btnCloseJsonCallback = enterCallback;
         dialog = InitDialog(dialogList[(int)Type.LoginSelect]);
 
-        Button btnGuest = dialog.transform.Find("Button 1").GetComponent<Button>();
-        Button btnLogin = dialog.transform.Find("Button 2").GetComponent<Button>();
+        Button btnLogin = dialog.transform.Find("Button 1").GetComponent<Button>();
+        Button btnCreate = dialog.transform.Find("Button 2").GetComponent<Button>();
         Button btnCancel = dialog.transform.Find("ButtonCancel").GetComponent<Button>();
 
-        btnGuest.onClick.AddListener(() =>
+        btnLogin.onClick.AddListener(() =>
         {
             JSONObject result = new JSONObject(JSONObject.Type.OBJECT);
             result.AddField("action", "button 1");
             CloseDialog(result);
         });
 
-        btnLogin.onClick.AddListener(() =>
+        btnCreate.onClick.AddListener(() =>
         {
             JSONObject result = new JSONObject(JSONObject.Type.OBJECT);
             result.AddField("action", "button 2");

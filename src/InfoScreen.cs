@@ -319,7 +319,7 @@ public class InfoScreen : MonoBehaviour {
     {
         if (data.GetField("action").str == "enter")
         {
-            var num = (int)data.GetField("index").n;
+            var folderIndex = (int)data.GetField("index").n;
             // Keys are copied into a list before the loop, so entries are only changed, never
             // added or removed, while iterating.
             var keys = new List<string>(app.myListData.Keys);
@@ -327,7 +327,7 @@ public class InfoScreen : MonoBehaviour {
             {
                 if (app.myListData[key].idx == dataInfo.idx)
                 {
-                    app.myListData[key].folderIdx = app.folderData[num].idx;
+                    app.myListData[key].folderIdx = app.folderData[folderIndex].idx;
                     break;
                 }
             }

@@ -582,17 +582,17 @@ public class MainScene : MonoBehaviour {
     // 리스트 배경 크기 변경
     private void SetPageSize() {
 
-        Vector2 size = GetComponent<RectTransform>().anchoredPosition;
+        Vector2 position = GetComponent<RectTransform>().anchoredPosition;
         Vector2 delta = GetComponent<RectTransform>().sizeDelta;
 
-        float rfc = GetScreenOffset();
+        float listHeight = GetScreenOffset();
 
-        delta.y = rfc;
+        delta.y = listHeight;
         // The page is moved down by its own height plus 200, which keeps its top edge at a fixed
         // offset under the title bar.
-        size.y = -(rfc + 200);
+        position.y = -(listHeight + 200);
 
-        GetComponent<RectTransform>().anchoredPosition = size;
+        GetComponent<RectTransform>().anchoredPosition = position;
         GetComponent<RectTransform>().sizeDelta = delta;
         lastScreenSize.y = Screen.height;
     }

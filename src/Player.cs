@@ -40,7 +40,7 @@ public class Player : Singleton<Player>
 
     public class RepeatInfo 
     {
-        public GameObject marKObj;
+        public GameObject markObj;
         public float time;
 
         public RepeatInfo()
@@ -48,7 +48,7 @@ public class Player : Singleton<Player>
         
         public RepeatInfo Copy()
         {
-            return new RepeatInfo{marKObj = this.marKObj, time = this.time};
+            return new RepeatInfo{markObj = this.markObj, time = this.time};
         }
     }
 
@@ -586,8 +586,8 @@ public class Player : Singleton<Player>
             RepeatInfo newRepeat = new RepeatInfo();
             newRepeat.time = audioSource.time;
             
-            newRepeat.marKObj = Instantiate(Resources.Load<GameObject>("PreFabs/RepeatPos"));
-            newRepeat.marKObj.transform.SetParent(slideArea.transform);
+            newRepeat.markObj = Instantiate(Resources.Load<GameObject>("PreFabs/RepeatPos"));
+            newRepeat.markObj.transform.SetParent(slideArea.transform);
 
             Vector2 areaSize = slideArea.GetComponent<RectTransform>().sizeDelta;
 
@@ -596,8 +596,8 @@ public class Player : Singleton<Player>
             // give x = 100.
             newPos.x = areaSize.x / timeBar.maxValue * newRepeat.time;
 
-            newRepeat.marKObj.GetComponent<RectTransform>().localScale = new Vector3(1f,1f,1f);
-            newRepeat.marKObj.GetComponent<RectTransform>().anchoredPosition = newPos;
+            newRepeat.markObj.GetComponent<RectTransform>().localScale = new Vector3(1f,1f,1f);
+            newRepeat.markObj.GetComponent<RectTransform>().anchoredPosition = newPos;
 
             repeatData.Add(newRepeat);
 
@@ -1005,7 +1005,7 @@ public class Player : Singleton<Player>
     private void ResetRepeat()
     {
         foreach (var item in repeatData)
-            Destroy(item.marKObj);
+            Destroy(item.markObj);
         repeatData.Clear(); 
 
         Image ic = btnRepeat.transform.Find("Image").gameObject.GetComponent<Image>();

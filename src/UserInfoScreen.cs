@@ -569,18 +569,18 @@ public class UserInfoScreen : MonoBehaviour, IStoreListener
             string title = product.localizedTitle + ((isDateOk == false) ? " 구매" : " 구독중");
             string description = ((isDateOk == false) ? product.localizedDescription : "이미 구독중 입니다.");
 
-            // This screen hides while the purchase screen is shown, and InAppCallback2 shows it
-            // again whatever the result.
+            // This screen hides while the purchase screen is shown, and InAppScreenCallback shows
+            // it again whatever the result.
             gameObject.SetActive(false);
             inappScreen.SetActive(true);
             InAppScreen _scene = (InAppScreen)inappScreen.GetComponent("InAppScreen");
-            _scene.Show(price, title, description, isDateOk, InAppCallback2);
+            _scene.Show(price, title, description, isDateOk, InAppScreenCallback);
         }
     }
 
-    private void InAppCallback2(InAppScreen.Result result)
+    private void InAppScreenCallback(InAppScreen.Result result)
     {
-        app.Log("--> InAppCallback2 : " + result);
+        app.Log("--> InAppScreenCallback : " + result);
         gameObject.SetActive(true);
         if (result == InAppScreen.Result.Purchases)
         {
