@@ -1425,7 +1425,7 @@ public class AppData : Singleton<AppData>
 
         newCell.info.text = "[ " + info.values[0] + " ] " + info.updateTime + " " + info.values[1];
 
-        if(newCell.tab == 2)
+        if(newCell.tab == (int)TabType.Mylist)
         {
             newCell.star.SetActive(true);
             StarCounter star = (StarCounter)newCell.star.GetComponent("StarCounter");

@@ -142,7 +142,7 @@ public class InfoScreen : MonoBehaviour {
             {
                 // On iPhone the user is sent to tab 4 inside the app; other platforms open the
                 // shop site in the browser.
-                app.changeTab = 4;
+                app.changeTab = (int)AppData.TabType.InfoPage;
             }
             else
             {
@@ -207,7 +207,7 @@ public class InfoScreen : MonoBehaviour {
 
         // Tab 2 is the only tab whose cells show stars; the lookup assumes the item is already in
         // myListData there.
-        if (data.tab == 2)
+        if (data.tab == (int)AppData.TabType.Mylist)
         {
             starObj.SetActive(true);
 

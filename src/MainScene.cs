@@ -218,7 +218,7 @@ public class MainScene : MonoBehaviour {
             }
         } else if (app.changeTab >= 0) {
             app.changeTab = -1;
-            SelectTab(4);
+            SelectTab((int)AppData.TabType.InfoPage);
         }
     }
 
@@ -362,7 +362,7 @@ public class MainScene : MonoBehaviour {
 
                 // The my-list tab is not paged by scroll; it builds at most tabItemMax cells in
                 // one pass.
-                case 2:
+                case (int)AppData.TabType.Mylist:
                     listIndex = 0;
                     if (findText.Count > 0) {
                         foreach (KeyValuePair<string, MyListInfo> single in app.myListData) {
@@ -419,7 +419,7 @@ public class MainScene : MonoBehaviour {
                     }
                     break;
 
-                case 3:
+                case (int)AppData.TabType.Note:
                     listIndex = 0;
                     if (categoryIndex < 0) {
                         // Counts are rebuilt before each note-group row is made, so each row shows
@@ -502,11 +502,11 @@ public class MainScene : MonoBehaviour {
         // A pending play request set by a note or a note group opens the lecture's info screen
         // from the my-list cells once the list has settled.
         if (!string.IsNullOrEmpty(playReadyIdx)) {
-            // Index 2 is the my-list tab, which SelectNoteCategory and PlayNoteItem switch to
-            // before setting playReadyIdx.
-            for (int a = 0; a < app.listData[2].cellList.Count; a++) {
-                if (app.listData[2].cellList[a].idx == playReadyIdx) {
-                    InfoScreen comp = ShowInfoScreen(app.listData[2].cellList[a]);
+            // SelectNoteCategory and PlayNoteItem switch to the my-list tab before setting
+            // playReadyIdx.
+            for (int a = 0; a < app.listData[(int)AppData.TabType.Mylist].cellList.Count; a++) {
+                if (app.listData[(int)AppData.TabType.Mylist].cellList[a].idx == playReadyIdx) {
+                    InfoScreen comp = ShowInfoScreen(app.listData[(int)AppData.TabType.Mylist].cellList[a]);
                     // A note with a saved position starts playback there; a note-group play button
                     // clears noteData, so that path only opens the info screen.
                     if (noteData != null && comp) {
@@ -781,13 +781,13 @@ public class MainScene : MonoBehaviour {
                 // is open.
                 findBtn = showList = backBtnShow = categoryIndex >= 0;
                 break;
-            case 2:
+            case (int)AppData.TabType.Mylist:
                 title = "내강의 목록";
                 backBtnShow = false;
                 showAdd = true;
                 showList = findBtn = true;
                 break;
-            case 3:
+            case (int)AppData.TabType.Note:
                 title = categoryIndex < 0 ? "노트 목록" : app.streamData[showNoteList.streamIdx].title;
                 // The add button on the note tab only appears inside a lecture's notes, since a
                 // new note needs showNoteList.
@@ -819,7 +819,7 @@ public class MainScene : MonoBehaviour {
                 OnActionButton(false);
             });
             addButton.GetComponentInChildren<Image>().sprite =
-                app.getSpriteFromAtlas("Icon_white/Clean_Icons", (app.tabIndex == 3 ? "note_add" : "folder_add"));
+                app.getSpriteFromAtlas("Icon_white/Clean_Icons", (app.tabIndex == (int)AppData.TabType.Note ? "note_add" : "folder_add"));
             addButton.gameObject.SetActive(true);
         } else {
             addButton.gameObject.SetActive(false);
@@ -1352,17 +1352,17 @@ public class MainScene : MonoBehaviour {
             // Status 0 marks the my-list tab dirty and rebuilds it only if it is on screen; other
             // tabs rebuild when next shown.
             case 0:
-                app.listData[2].isListed = false;
-                if (app.tabIndex == 2) {
+                app.listData[(int)AppData.TabType.Mylist].isListed = false;
+                if (app.tabIndex == (int)AppData.TabType.Mylist) {
                     ShowList();
                 }
                 break;
             case 2:
-                app.listData[3].isListed = false;
+                app.listData[(int)AppData.TabType.Note].isListed = false;
                 // Status 2 opens the lecture's notes on the notes tab if it already has any,
                 // otherwise the note editor for a new note at position 0 on the current tab.
                 if (app.noteListData.ContainsKey(streamIdx)) {
-                    app.tabIndex = 3;
+                    app.tabIndex = (int)AppData.TabType.Note;
                     app.listData[app.tabIndex].category = app.noteListData[streamIdx].index;
                     showNoteList = app.noteListData[streamIdx];
                     ShowList();
@@ -1457,7 +1457,7 @@ public class MainScene : MonoBehaviour {
         string streamIdx = noteInfo.streamIdx;
 
         app.Log("--> NoteRefreshCallback : " + action);
-        app.tabIndex = 3;
+        app.tabIndex = (int)AppData.TabType.Note;
         showNoteList = null;
         switch (action) {
             case 0:
@@ -1498,7 +1498,7 @@ public class MainScene : MonoBehaviour {
             app.Log("   --> Removed : " + app.noteData.Count);
         }
 
-        app.tabIndex = 3;
+        app.tabIndex = (int)AppData.TabType.Note;
         // Cell ids are renumbered so stripe colors stay in order after a removal.
         for (int a = 0; a < app.listData[app.tabIndex].cellList.Count; a++) {
             app.listData[app.tabIndex].cellList[a].cellId = a;

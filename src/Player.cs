@@ -154,7 +154,7 @@ public class Player : Singleton<Player>
         btnNote.onClick.AddListener(() => 
         {
             if (refreshCallback != null)
-                refreshCallback(2);
+                refreshCallback((int)AppData.PlayerStatus.MarkerAdd);
         });
         btnIndex.onClick.AddListener(() => { OnTimeIndex(); });
 
@@ -265,11 +265,11 @@ public class Player : Singleton<Player>
         playListData.Clear();
 
         // Each Init call adds another listener, so calling it repeatedly triggers
-        // refreshCallback(1) several times per click.
+        // refreshCallback(PlayEnd) several times per click.
         infoPanel.GetComponent<Button>().onClick.AddListener(() =>
         {
             if (refreshCallback != null)
-                refreshCallback(1);
+                refreshCallback((int)AppData.PlayerStatus.PlayEnd);
         });
     }
     
@@ -314,7 +314,7 @@ public class Player : Singleton<Player>
         ResetRepeat();
 
         //--> Reset Player Panel
-        if (refreshCallback != null) refreshCallback(0);
+        if (refreshCallback != null) refreshCallback((int)AppData.PlayerStatus.PlayStart);
     }
 
     private string GetPlayListURI(string idx)
@@ -934,7 +934,7 @@ public class Player : Singleton<Player>
         isDownloadDone = true;
         isStreaming = false;
         
-        if (refreshCallback != null) refreshCallback(0);
+        if (refreshCallback != null) refreshCallback((int)AppData.PlayerStatus.PlayStart);
     }
 
     private void RefreshDownLoadBar()
