@@ -1463,32 +1463,32 @@ public class AppData : Singleton<AppData>
             switch(colorText.ToLower())
             {
             case "red":
-                return new Color32 (200, 0, 00, (byte)(255));
+                return new Color32 (200, 0, 0, 255);
 
             case "green":
-                return new Color32 (00, 200, 0, (byte)(255));
+                return new Color32 (0, 200, 0, 255);
 
             case "blue":
-                return new Color32 (00, 0, 200, (byte)(255));
+                return new Color32 (0, 0, 200, 255);
 
             case "yellow":
-                return new Color32 (200, 200, 10, (byte)(255));
+                return new Color32 (200, 200, 10, 255);
 
             case "brown":
-                return new Color32 (200, 100, 50, (byte)(255));
+                return new Color32 (200, 100, 50, 255);
 
             case "grey":
-                return new Color32 (150, 150, 150, (byte)(255));
+                return new Color32 (150, 150, 150, 255);
 
             case "darkgrey":
-                return new Color32 (55, 55, 55, (byte)(255));
+                return new Color32 (55, 55, 55, 255);
 
             case "purple":
-                return new Color32 (200, 00, 200, (byte)(255));
+                return new Color32 (200, 0, 200, 255);
             }
         }
 
-        return new Color32 (220, 220, 220, (byte)(255));
+        return new Color32 (220, 220, 220, 255);
     }
 
     public void PostRequest(string url, WWWForm bodyJsonString, DelegateHttpResult callback, DelegateHttpResult errorCallback = null, string header = null, string headerValue = null)

@@ -172,7 +172,7 @@ public class MainScene : MonoBehaviour {
         // set height
         lastScreenSize = new Vector2(800, 1500);
         float itemY = cellItem.GetComponent<RectTransform>().sizeDelta.y + 3;
-        this.itemHeight = (int)((float)GetScreenOffset() / itemY + 0.5f);
+        this.itemHeight = (int)(GetScreenOffset() / itemY + 0.5f);
 
         // dialog
         DialogManager dialog = Singleton<DialogManager>.Instance;
